@@ -1,0 +1,65 @@
+using System;
+using System.Reflection;
+using System.Xml;
+using Microsoft.Win32;
+
+namespace Ralnedor.Bootstrap
+{
+    class Program
+    {
+        static void Main(string[] args)
+        {
+            try
+            {
+                // net 4.0 vs. net 4.5 hack to allow executing install.exe by setup.exe
+                if (GetModernInstalled())
+                {
+                    var x = new XmlDocument();
+                    // Derives the config path from this executable's own path by text replacement,
+                    // so it only works when the launcher file is named exactly "setup.exe" and
+                    // sits beside install.exe.
+                    var configpath = Assembly.GetEntryAssembly().Location.Replace("setup.exe", "install.exe.config");
+                    x.Load(configpath);
+                    var configuration = x.DocumentElement;
+                    // The startup element is added only when absent, so an existing one is left as
+                    // is and the file is saved once.
+                    if (configuration.SelectSingleNode("startup") == null)
+                    {
+                        var startup = x.CreateElement("startup");
+                        configuration.AppendChild(startup);
+                        var supported = x.CreateElement("supportedRuntime");
+                        supported.SetAttribute("version", "v4.0");
+                        supported.SetAttribute("sku", ".NETFramework,Version=v4.0");
+                        startup.AppendChild(supported);
+                        x.Save(configpath);
+                    }
+                }
+                System.Diagnostics.Process.Start(Assembly.GetEntryAssembly().Location.Replace("setup.exe", "install.exe"));
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine(ex.Message);
+                // Keeps the console open after an error until input arrives.
+                Console.Read();
+            }
+        }
+
+        private static bool GetModernInstalled()
+        {
+            var searchKey = @"SOFTWARE\Microsoft\Shared Tools\Web Server Extensions\15.0";
+            // A missing key means false, not an exception.
+            var sharepointKey = Registry.LocalMachine.OpenSubKey(searchKey);
+            if (sharepointKey != null)
+            {
+                var sharepointVersion = sharepointKey.GetValue("SharePoint");
+                // Equals compares the registry object to a string, so only a string value
+                // "Installed" counts.
+                if (sharepointVersion != null && sharepointVersion.Equals("Installed"))
+                {
+                    return true;
+                }
+            }
+            return false;
+        }
+    }
+}

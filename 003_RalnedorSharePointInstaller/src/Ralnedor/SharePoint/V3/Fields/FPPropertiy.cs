@@ -1,0 +1,52 @@
+using System;
+using System.Collections.Generic;
+using System.Windows.Forms;
+using Microsoft.SharePoint;
+using Microsoft.SharePoint.Administration;
+using Microsoft.SharePoint.Utilities;
+using Microsoft.Win32;
+using System.ServiceProcess;
+
+namespace Ralnedor.SharePoint.V3.Fields
+{
+public class FPPropertiy
+{
+    public string FieldInternalName { get; set; }
+    public string PermissionLevel { get; set; }
+    public List<string> Screens { get;set; }
+    public bool UserBelongs { get; set; }
+    public string AccountName { get; set; }
+ 
+    /// <summary>
+    /// Returns null for null or empty input. Expects at least five pipe-separated fields, so
+    /// shorter text throws IndexOutOfRangeException.
+    /// </summary>
+    public static FPPropertiy Deserialize(string field)
+    {
+        FPPropertiy fpp = null;
+        if (!string.IsNullOrEmpty(field))
+        {
+            var p = field.Split('|');
+            var userBelongs = true;
+            if (p.Length > 5)
+            {
+                // When the sixth field is missing, userBelongs stays true; when it is present but
+                // unparsable, TryParse sets it to false.
+                bool.TryParse(p[5], out  userBelongs);
+            }
+            fpp = new FPPropertiy()
+                      {
+                          FieldInternalName = p[0],
+                          PermissionLevel = p[1],
+                          Screens = new List<string>(p[2].Split(',')),
+                          AccountName = p[3],
+                          Conditions = p[4],
+                          UserBelongs = userBelongs
+                      };
+        }
+        return fpp;
+    }
+
+    public string Conditions { get; set; }
+}
+}
