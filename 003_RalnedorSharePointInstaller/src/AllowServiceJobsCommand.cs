@@ -1,4 +1,3 @@
-using Ralnedor.SharePointInstaller.Interfaces;
 using Microsoft.SharePoint.Administration;
 using System;
 using System.Linq;

@@ -23,7 +23,7 @@ namespace Ralnedor.SharePointInstaller
         {
             get
             {
-                return Ralnedor.SharePointInstaller.Resources.CommonUIStrings.copyAppBinContent;
+                return Resources.CommonUIStrings.copyAppBinContent;
             }
         }
 
@@ -61,7 +61,7 @@ namespace Ralnedor.SharePointInstaller
                 {
                     // A failure for one server only logs a warning. That server gets no job id, so
                     // the wait step does not track it.
-                    Parent.Log.Warn(Ralnedor.SharePointInstaller.Resources.CommonUIStrings.warnCopyAppBinContentFailed);
+                    Parent.Log.Warn(Resources.CommonUIStrings.warnCopyAppBinContentFailed);
                 }
             }
 

@@ -25,7 +25,7 @@ namespace Ralnedor.SharePointInstaller
         {
             get
             {
-                return Ralnedor.SharePointInstaller.Resources.CommonUIStrings.ensureRegistration;
+                return Resources.CommonUIStrings.ensureRegistration;
             }
         }
 

@@ -114,20 +114,20 @@ namespace Ralnedor.SharePointInstaller
             switch (Form.Operation)
             {
                 case InstallOperation.Install:
-                    Form.SetTitle(Ralnedor.SharePointInstaller.Resources.CommonUIStrings.installTitle);
-                    Form.SetSubTitle(InstallConfiguration.FormatString(Ralnedor.SharePointInstaller.Resources.CommonUIStrings.installSubTitle));
+                    Form.SetTitle(Resources.CommonUIStrings.installTitle);
+                    Form.SetSubTitle(InstallConfiguration.FormatString(Resources.CommonUIStrings.installSubTitle));
                     break;
                 case InstallOperation.Upgrade:
-                    Form.SetTitle(Ralnedor.SharePointInstaller.Resources.CommonUIStrings.upgradeTitle);
-                    Form.SetSubTitle(InstallConfiguration.FormatString(Ralnedor.SharePointInstaller.Resources.CommonUIStrings.upgradeSubTitle));
+                    Form.SetTitle(Resources.CommonUIStrings.upgradeTitle);
+                    Form.SetSubTitle(InstallConfiguration.FormatString(Resources.CommonUIStrings.upgradeSubTitle));
                     break;
                 case InstallOperation.Repair:
-                    Form.SetTitle(Ralnedor.SharePointInstaller.Resources.CommonUIStrings.repairTitle);
-                    Form.SetSubTitle(InstallConfiguration.FormatString(Ralnedor.SharePointInstaller.Resources.CommonUIStrings.repairSubTitle));
+                    Form.SetTitle(Resources.CommonUIStrings.repairTitle);
+                    Form.SetSubTitle(InstallConfiguration.FormatString(Resources.CommonUIStrings.repairSubTitle));
                     break;
                 case InstallOperation.Uninstall:
-                    Form.SetTitle(Ralnedor.SharePointInstaller.Resources.CommonUIStrings.uninstallTitle);
-                    Form.SetSubTitle(InstallConfiguration.FormatString(Ralnedor.SharePointInstaller.Resources.CommonUIStrings.uninstallSubTitle));
+                    Form.SetTitle(Resources.CommonUIStrings.uninstallTitle);
+                    Form.SetSubTitle(InstallConfiguration.FormatString(Resources.CommonUIStrings.uninstallSubTitle));
                     break;
             }
 
@@ -146,7 +146,7 @@ namespace Ralnedor.SharePointInstaller
             // completes first.
             if (requestCancel)
             {
-                descriptionLabel.Text = Ralnedor.SharePointInstaller.Resources.CommonUIStrings.descriptionLabelTextOperationCanceled;
+                descriptionLabel.Text = Resources.CommonUIStrings.descriptionLabelTextOperationCanceled;
                 InitiateRollback();
                 return;
             }
@@ -179,7 +179,7 @@ namespace Ralnedor.SharePointInstaller
             }
             else
             {
-                descriptionLabel.Text = Ralnedor.SharePointInstaller.Resources.CommonUIStrings.descriptionLabelTextSuccess;
+                descriptionLabel.Text = Resources.CommonUIStrings.descriptionLabelTextSuccess;
                 HandleCompletion();
             }
         }
@@ -202,7 +202,7 @@ namespace Ralnedor.SharePointInstaller
                 }
                 catch (Exception ex)
                 {
-                    logger.Error(Ralnedor.SharePointInstaller.Resources.CommonUIStrings.logError);
+                    logger.Error(Resources.CommonUIStrings.logError);
                     logger.Error(ex.Message, ex);
                     rollbackErrors++;
 
@@ -220,11 +220,11 @@ namespace Ralnedor.SharePointInstaller
                 // rollback pass.
                 if (rollbackErrors == 0)
                 {
-                    descriptionLabel.Text = Ralnedor.SharePointInstaller.Resources.CommonUIStrings.descriptionLabelTextRollbackSuccess;
+                    descriptionLabel.Text = Resources.CommonUIStrings.descriptionLabelTextRollbackSuccess;
                 }
                 else
                 {
-                    descriptionLabel.Text = string.Format(Ralnedor.SharePointInstaller.Resources.CommonUIStrings.descriptionLabelTextRollbackError, rollbackErrors);
+                    descriptionLabel.Text = string.Format(Resources.CommonUIStrings.descriptionLabelTextRollbackError, rollbackErrors);
                 }
 
                 HandleCompletion();
@@ -520,15 +520,15 @@ namespace Ralnedor.SharePointInstaller
             // Stopped so the install tick does not fire again while rollback starts.
             timer.Stop();
 
-            logger.Error(Ralnedor.SharePointInstaller.Resources.CommonUIStrings.logError);
+            logger.Error(Resources.CommonUIStrings.logError);
             logger.Error(ex.Message, ex);
-            logger.Error(Ralnedor.SharePointInstaller.Resources.CommonUIStrings.logCommonInstallIssues);
+            logger.Error(Resources.CommonUIStrings.logCommonInstallIssues);
             errors++;
 
             errorPictureBox.Visible = true;
             errorDetailsTextBox.Visible = true;
             errorDetailsTextBox.Text = ex.Message;
-            descriptionLabel.Text = Ralnedor.SharePointInstaller.Resources.CommonUIStrings.descriptionLabelTextErrorsDetected;
+            descriptionLabel.Text = Resources.CommonUIStrings.descriptionLabelTextErrorsDetected;
 
             InitiateRollback();
         }
@@ -540,7 +540,7 @@ namespace Ralnedor.SharePointInstaller
 
             Form.NextButton.Enabled = true;
             // From here on RequestCancel takes the completed branch.
-            Form.AbortButton.Text = Ralnedor.SharePointInstaller.Resources.CommonUIStrings.abortButtonText;
+            Form.AbortButton.Text = Resources.CommonUIStrings.abortButtonText;
             Form.AbortButton.Enabled = true;
 
             CompletionControl completionControl = new CompletionControl();
@@ -562,16 +562,16 @@ namespace Ralnedor.SharePointInstaller
                 case InstallOperation.Install:
                 // Rollback shares the install titles.
                 case InstallOperation.Rollback:
-                    completionControl.Title = errors == 0 ? Ralnedor.SharePointInstaller.Resources.CommonUIStrings.installSuccess : Ralnedor.SharePointInstaller.Resources.CommonUIStrings.installError;
+                    completionControl.Title = errors == 0 ? Resources.CommonUIStrings.installSuccess : Resources.CommonUIStrings.installError;
                     break;
                 case InstallOperation.Upgrade:
-                    completionControl.Title = errors == 0 ? Ralnedor.SharePointInstaller.Resources.CommonUIStrings.upgradeSuccess : Ralnedor.SharePointInstaller.Resources.CommonUIStrings.upgradeError;
+                    completionControl.Title = errors == 0 ? Resources.CommonUIStrings.upgradeSuccess : Resources.CommonUIStrings.upgradeError;
                     break;
                 case InstallOperation.Repair:
-                    completionControl.Title = errors == 0 ? Ralnedor.SharePointInstaller.Resources.CommonUIStrings.repairSuccess : Ralnedor.SharePointInstaller.Resources.CommonUIStrings.repairError;
+                    completionControl.Title = errors == 0 ? Resources.CommonUIStrings.repairSuccess : Resources.CommonUIStrings.repairError;
                     break;
                 case InstallOperation.Uninstall:
-                    completionControl.Title = errors == 0 ? Ralnedor.SharePointInstaller.Resources.CommonUIStrings.uninstallSuccess : Ralnedor.SharePointInstaller.Resources.CommonUIStrings.uninstallError;
+                    completionControl.Title = errors == 0 ? Resources.CommonUIStrings.uninstallSuccess : Resources.CommonUIStrings.uninstallError;
                     break;
                 default:
                     break;

@@ -32,7 +32,7 @@ namespace Ralnedor.SharePointInstaller
         {
             get
             {
-                return Ralnedor.SharePointInstaller.Resources.CommonUIStrings.waitForCopyAppBinContent;
+                return Resources.CommonUIStrings.waitForCopyAppBinContent;
             }
         }
 
@@ -79,7 +79,7 @@ namespace Ralnedor.SharePointInstaller
                             warned = true;
                             Parent.Log.Warn(
                                         string.Format(
-                                            Ralnedor.SharePointInstaller.Resources.CommonUIStrings.warnCopyAppBinContentFailed,
+                                            Resources.CommonUIStrings.warnCopyAppBinContentFailed,
                                             job.Server.Name));
                         }
 

@@ -10,7 +10,6 @@ using System.Xml.XPath;
 using System.Web.UI;
 using System.Xml.Xsl;
 using System.Web.UI.WebControls;
-using RalnedorTrialHelper;
 namespace Ralnedor.Localization
 {
     /// <summary>

@@ -319,7 +319,7 @@ namespace Ralnedor.Sharepoint.V3.Webparts
                 SPListItemCollection items = null;
 
                
-                if (Randomize == false && this.SortByDate != SortItemsOrder.Unsorted)
+                if (Randomize == false && this.SortByDate != SortItemsOrder.None)
                 {
                    if (view != null)
                    {

@@ -11,7 +11,6 @@ using System.Web.UI;
 using System.Xml.Xsl;
 using System.Web.UI.WebControls;
 using Ralnedor.Localization;
-using RalnedorTrialHelper;
 
 namespace Ralnedor.Sharepoint.V3.Webparts {
     /// <summary>
