@@ -22,10 +22,6 @@ namespace Ralnedor.SharePointInstaller
         internal WaitCopyAppBinContentCommand(IProcessControl parent)
             : base(parent)
         {
-            // The job list is read here, so this command must be built after
-            // CopyAppBinContentCommand.Execute has set it. Otherwise jobs is null and the step
-            // finishes at once.
-            jobs = Parent.CopyAppBinJobs;
         }
 
         internal override string Description
@@ -42,6 +38,10 @@ namespace Ralnedor.SharePointInstaller
 
             try
             {
+                // The job list is read when the step runs, after CopyAppBinContentCommand.Execute
+                // has set it.
+                jobs = Parent.CopyAppBinJobs;
+
                 // Waits while the worker is neither Stopped nor Unstarted, so a worker that never
                 // started counts as finished.
                 if ((Parent.LocalCopyAppBinWorker.ThreadState &

@@ -52,6 +52,35 @@ namespace Microsoft.SharePoint
             }
         }
 
+        /// <summary>
+        /// Reads the farm under its lock, so that a timer job running on another thread changes
+        /// nothing meanwhile.
+        /// </summary>
+        internal static T Locked<T>(Func<XElement, T> read)
+        {
+            lock (sync)
+            {
+                return read(Root);
+            }
+        }
+
+        /// <summary>
+        /// Changes the farm under its lock and writes it back.
+        /// </summary>
+        internal static void Change(Action<XElement> change)
+        {
+            lock (sync)
+            {
+                change(Root);
+                Save();
+            }
+        }
+
+        internal static XElement[] Snapshot(Func<XElement, IEnumerable<XElement>> select)
+        {
+            return Locked(root => select(root).ToArray());
+        }
+
         internal static string Attr(this XElement element, string name, string fallback = null)
         {
             XAttribute a = element == null ? null : element.Attribute(name);

@@ -3,5 +3,4 @@
 namespace Microsoft.SharePoint.WebControls { internal static class NamespaceMarker { } }
 namespace Microsoft.SharePoint.WebPartPages { internal static class NamespaceMarker { } }
 namespace Microsoft.SharePoint.Security { internal static class NamespaceMarker { } }
-namespace Microsoft.SharePoint.Navigation { internal static class NamespaceMarker { } }
 namespace Microsoft.SharePoint.Administration.AccessControl { internal static class NamespaceMarker { } }

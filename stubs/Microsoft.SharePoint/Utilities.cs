@@ -38,6 +38,15 @@ namespace Microsoft.SharePoint.Utilities
         }
     }
 
+    public static class SPEncode
+    {
+        /// <summary>False for the characters SharePoint does not allow in a URL.</summary>
+        public static bool IsLegalCharInUrl(char ch)
+        {
+            return !char.IsControl(ch) && "~\"#%&*:<>?/\\{|}".IndexOf(ch) < 0;
+        }
+    }
+
     public static class SPHttpUtility
     {
         public static string HtmlEncode(string value)

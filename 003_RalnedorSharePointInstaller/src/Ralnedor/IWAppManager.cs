@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using System.IO.Compression;
 using Ralnedor.SharePointInstaller.Properties;
 using Microsoft.SharePoint;
@@ -93,6 +94,79 @@ namespace Ralnedor.SharePointInstaller.Ralnedor {
                 Parent.Log.Warn("Failure adding app to the catalog", ex);
                 return true;
             }
+        }
+    }
+
+    /// <summary>
+    /// Adds the Ultimate Forms Extensions app (the embedded .app package) to, or removes it from,
+    /// the app catalog of each web application.
+    /// </summary>
+    internal static class IWAppManager {
+        internal const string AppCatalogLibrary = "Apps for SharePoint";
+        internal const string ProductIdField = "AppProductID";
+        internal const string VersionField = "AppVersion";
+
+        internal static bool AddRemoveUfExtApp(bool addPackage, IList<SPWebApplication> applications, ILog log) {
+            byte[] package = Properties.Resources.Ralnedor_Ultimate_Forms_Extensions;
+            string productId, version, title;
+            using (var archive = new ZipArchive(new System.IO.MemoryStream(package))) {
+                var manifest = new System.Xml.XmlDocument();
+                using (var stream = archive.GetEntry("AppManifest.xml").Open()) {
+                    manifest.Load(stream);
+                }
+                productId = manifest.DocumentElement.GetAttribute("ProductID");
+                version = manifest.DocumentElement.GetAttribute("Version");
+                title = manifest.DocumentElement.GetAttribute("Name");
+            }
+            string fileName = title + ".app";
+
+            foreach (SPWebApplication application in applications) {
+                SPList catalog = FindAppCatalog(application);
+                if (catalog == null) {
+                    log.Info(string.Format("Web application {0} has no app catalog, skipped", application.Name));
+                    continue;
+                }
+                log.Info(JsonConvert.SerializeObject(new { App = title, ProductId = productId, Version = version, Catalog = catalog.ParentWeb.Url, Add = addPackage }));
+                SPListItem existing = catalog.Items.OfType<SPListItem>().FirstOrDefault(i => productId.Equals(i[ProductIdField] as string, System.StringComparison.OrdinalIgnoreCase));
+                if (!addPackage) {
+                    if (existing != null) {
+                        existing.File.Delete();
+                        log.Info("App removed from the catalog");
+                    }
+                    continue;
+                }
+                if (existing != null && new System.Version(existing[VersionField] as string ?? "0.0") >= new System.Version(version)) {
+                    log.Info(string.Format("App version {0} is already in the catalog", existing[VersionField]));
+                    continue;
+                }
+                SPListItem item;
+                if (existing != null) {
+                    existing.File.SaveBinary(package);
+                    item = existing;
+                    log.Info(string.Format("App updated from version {0} to {1}", existing[VersionField], version));
+                }
+                else {
+                    item = catalog.RootFolder.Files.Add(catalog.RootFolder.Url + "/" + fileName, package).Item;
+                    log.Info("App added to the catalog");
+                }
+                item[ProductIdField] = productId;
+                item[VersionField] = version;
+                item.Update();
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// The apps library of the web application's app catalog site, or null.
+        /// </summary>
+        private static SPList FindAppCatalog(SPWebApplication application) {
+            foreach (SPSite site in application.Sites) {
+                SPList list = site.RootWeb.Lists.TryGetList(AppCatalogLibrary);
+                if (list != null) {
+                    return list;
+                }
+            }
+            return null;
         }
     }
 }

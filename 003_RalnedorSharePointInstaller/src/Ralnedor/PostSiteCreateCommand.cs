@@ -142,8 +142,8 @@ namespace Ralnedor.SharePointInstaller.Ralnedor
                 if (doc == null)
                 {
                     Parent.Log.Info(string.Format("Smart Print Pro settings not found in list '{0}'", list.Title));
-                    // Returning here skips every remaining task, not just this list.
-                    return true;
+                    // Only this list is skipped; the remaining tasks still run.
+                    continue;
                 }
 
                 XmlNodeList templates = doc.DocumentElement.SelectNodes("Template");

@@ -549,8 +549,8 @@ namespace Ralnedor.SharePointInstaller.Silent {
 			}
 
 			private string CurrentTime {
-				// hh is a 12-hour clock with no AM/PM marker, so 13:05 is written as 01:05.
-				get { return DateTime.Now.ToString("yyyy-MM-dd hh:mm:ss:fff :: "); }
+				// HH is the 24-hour clock, so 13:05 is written as 13:05.
+				get { return DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss:fff :: "); }
 			}
 
 

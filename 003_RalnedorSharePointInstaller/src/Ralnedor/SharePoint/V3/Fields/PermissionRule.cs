@@ -9,7 +9,7 @@ using System.ServiceProcess;
 
 namespace Ralnedor.SharePoint.V3.Fields
 {
-public class FPPropertiy
+public class PermissionRule
 {
     public string FieldInternalName { get; set; }
     public string PermissionLevel { get; set; }
@@ -21,9 +21,9 @@ public class FPPropertiy
     /// Returns null for null or empty input. Expects at least five pipe-separated fields, so
     /// shorter text throws IndexOutOfRangeException.
     /// </summary>
-    public static FPPropertiy Deserialize(string field)
+    public static PermissionRule Deserialize(string field)
     {
-        FPPropertiy fpp = null;
+        PermissionRule fpp = null;
         if (!string.IsNullOrEmpty(field))
         {
             var p = field.Split('|');
@@ -34,19 +34,34 @@ public class FPPropertiy
                 // unparsable, TryParse sets it to false.
                 bool.TryParse(p[5], out  userBelongs);
             }
-            fpp = new FPPropertiy()
+            fpp = new PermissionRule()
                       {
                           FieldInternalName = p[0],
                           PermissionLevel = p[1],
                           Screens = new List<string>(p[2].Split(',')),
                           AccountName = p[3],
                           Conditions = p[4],
-                          UserBelongs = userBelongs
+                          UserBelongs = userBelongs,
+                          UniqueID = p.Length > 6 ? p[6] : null,
+                          UserFieldName = p.Length > 7 ? p[7] : null,
+                          UserLookupFieldName = p.Length > 8 ? p[8] : null
                       };
         }
         return fpp;
     }
 
     public string Conditions { get; set; }
+    public string UniqueID { get; set; }
+    public string UserFieldName { get; set; }
+    public string UserLookupFieldName { get; set; }
+}
+
+/// <summary>
+/// The permission rules of one field.
+/// </summary>
+public class FieldDefinition
+{
+    public string InternalName { get; set; }
+    public List<PermissionRule> Rules { get; set; }
 }
 }
