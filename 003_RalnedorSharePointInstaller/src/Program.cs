@@ -27,8 +27,9 @@ namespace Ralnedor.SharePointInstaller
         }
 
         /// <summary>
-        /// The wizard for the operation: the site target page when a site template is installed,
-        /// then the progress page, which adds the completion page itself.
+        /// The wizard for the operation: the site target page when the run creates a site from the
+        /// configured site template (Install, Upgrade, Repair), then the progress page, which adds
+        /// the completion page itself.
         /// </summary>
         internal static InstallerForm CreateWizard(InstallOperation operation)
         {
@@ -38,7 +39,7 @@ namespace Ralnedor.SharePointInstaller
                 solution.Operation = operation;
             }
             InstallerForm form = new InstallerForm { Operation = operation };
-            if (operation == InstallOperation.Install && InstallConfiguration.Solutions.SiteTemplate != null)
+            if (operation != InstallOperation.Uninstall && InstallConfiguration.Solutions.SiteTemplate != null)
                 form.ContentControls.Add(new SiteTargetControl());
             form.ContentControls.Add(new InstallProcessControl());
             return form;

@@ -262,6 +262,7 @@ namespace Ralnedor.SharePointInstaller
     internal class RegisterVersionNumberCommand : SolutionCommand
     {
         private Version previous;
+        private bool executed;
 
         internal RegisterVersionNumberCommand(IProcessControl parent, SolutionDefinition solutionDefinition) : base(parent, solutionDefinition) { }
 
@@ -271,6 +272,7 @@ namespace Ralnedor.SharePointInstaller
         {
             Parent.Log.EnterMethod();
             previous = solutionDefinition.InstalledVersion;
+            executed = true;
             solutionDefinition.InstalledVersion = new Version(solutionDefinition.Version);
             return true;
         }
@@ -278,7 +280,9 @@ namespace Ralnedor.SharePointInstaller
         protected internal override bool Rollback()
         {
             Parent.Log.EnterMethod();
-            solutionDefinition.InstalledVersion = previous;
+            if (executed)
+                solutionDefinition.InstalledVersion = previous;
+            executed = false;
             return true;
         }
     }
@@ -286,6 +290,7 @@ namespace Ralnedor.SharePointInstaller
     internal class UnregisterVersionNumberCommand : SolutionCommand
     {
         private Version previous;
+        private bool executed;
 
         internal UnregisterVersionNumberCommand(IProcessControl parent, SolutionDefinition solutionDefinition) : base(parent, solutionDefinition) { }
 
@@ -295,6 +300,7 @@ namespace Ralnedor.SharePointInstaller
         {
             Parent.Log.EnterMethod();
             previous = solutionDefinition.InstalledVersion;
+            executed = true;
             solutionDefinition.InstalledVersion = null;
             return true;
         }
@@ -302,7 +308,9 @@ namespace Ralnedor.SharePointInstaller
         protected internal override bool Rollback()
         {
             Parent.Log.EnterMethod();
-            solutionDefinition.InstalledVersion = previous;
+            if (executed)
+                solutionDefinition.InstalledVersion = previous;
+            executed = false;
             return true;
         }
     }
