@@ -107,7 +107,8 @@ namespace Ralnedor.Tests
             using (var host = new InstallerHost())
             {
                 installed.Host.Farm.Save(host.FarmPath);
-                string[] result = host.RunWizard(new[] { "/uninstall" }, "done");
+                host.ChangeSolution("Ralnedor Team Site", "SiteURL", "unused");
+                string[] result = host.RunWizard(new[] { "/uninstall" }, "select http://intranet", "next", "done");
                 Assert.Equal("The removal finished successfully.", result[1]);
                 XElement farm = host.Farm.Root;
                 Assert.Empty(farm.Descendants("Solution"));
@@ -115,6 +116,7 @@ namespace Ralnedor.Tests
                 Assert.Empty(farm.Elements("FeatureDefinition"));
                 Assert.DoesNotContain(farm.Elements("Property"), p => ((string)p.Attribute("Key")).EndsWith("_Version"));
                 Assert.Empty(farm.Descendants("Web").Single(w => (string)w.Attribute("Url") == "http://intranet/sites/apps").Element("List").Elements("Item"));
+                Assert.Empty(farm.Descendants("List").Single(l => (string)l.Attribute("Title") == "Solution Gallery" && l.Parent.Attribute("Url").Value == "http://intranet").Elements("Item"));
             }
         }
     }
@@ -155,6 +157,8 @@ namespace Ralnedor.Tests
             using (var host = new InstallerHost())
             {
                 Assert.Equal(1, host.RunSilent("http://intranet"));
+                host.ChangeFarm(farm => farm.Descendants("List").Single(l => (string)l.Attribute("Title") == "Apps for SharePoint").Add(XElement.Parse(
+                    "<Item Id='1'><Value Name='AppProductID'>{5d2c1e7a-8b3f-4a6d-9c0e-7f1a2b3c4d01}</Value><Value Name='AppVersion'>0.9.0.0</Value><File Name='RalnedorUltimateFormsExtensions.app' /></Item>")));
                 string[] result = host.RunWizard(new[] { "/repair" }, "select http://intranet/news", "next", "done");
                 Assert.Equal("The repair finished successfully.", result[1]);
                 Assert.Contains("ralnedorproduct.wsp was retracted.", result[2]);
@@ -162,6 +166,8 @@ namespace Ralnedor.Tests
                 XElement farm = host.Farm.Root;
                 Assert.Equal(3, farm.Descendants("Feature").Count());
                 Assert.Equal("true", (string)farm.Descendants("Solution").Single(s => (string)s.Attribute("Name") == "ralnedorproduct.wsp").Attribute("Deployed"));
+                XElement app = farm.Descendants("List").Single(l => (string)l.Attribute("Title") == "Apps for SharePoint").Elements("Item").Single();
+                Assert.Equal("1.0.0.0", app.Elements("Value").Single(v => (string)v.Attribute("Name") == "AppVersion").Value);
             }
         }
 

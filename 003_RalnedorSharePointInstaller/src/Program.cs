@@ -27,9 +27,10 @@ namespace Ralnedor.SharePointInstaller
         }
 
         /// <summary>
-        /// The wizard for the operation: the site target page when the run creates a site from the
-        /// configured site template (Install, Upgrade, Repair), then the progress page, which adds
-        /// the completion page itself.
+        /// The wizard for the operation: the site target page when a site template is configured
+        /// (install, upgrade and repair create the site from it under the chosen parent; uninstall
+        /// removes it from the chosen site collection's gallery), then the progress page, which
+        /// adds the completion page itself.
         /// </summary>
         internal static InstallerForm CreateWizard(InstallOperation operation)
         {
@@ -39,7 +40,7 @@ namespace Ralnedor.SharePointInstaller
                 solution.Operation = operation;
             }
             InstallerForm form = new InstallerForm { Operation = operation };
-            if (operation != InstallOperation.Uninstall && InstallConfiguration.Solutions.SiteTemplate != null)
+            if (InstallConfiguration.Solutions.SiteTemplate != null)
                 form.ContentControls.Add(new SiteTargetControl());
             form.ContentControls.Add(new InstallProcessControl());
             return form;
