@@ -6,7 +6,6 @@ using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
-using System.Xml.Linq;
 using Ralnedor.Sharepoint.V3.Webparts;
 using Xunit;
 
@@ -24,14 +23,6 @@ namespace Ralnedor.Tests
             string bin = System.IO.Path.GetDirectoryName(typeof(FarmCopy).Assembly.Location);
             File.Copy(System.IO.Path.Combine(bin, "farm.xml"), Path, true);
             Environment.SetEnvironmentVariable("SPFARM", Path);
-        }
-
-        public void Change(Action<XDocument> change)
-        {
-            XDocument farm = XDocument.Load(Path);
-            change(farm);
-            farm.Save(Path);
-            File.SetLastWriteTimeUtc(Path, DateTime.UtcNow.AddSeconds(1));
         }
 
         public void Dispose() { File.Delete(Path); }
