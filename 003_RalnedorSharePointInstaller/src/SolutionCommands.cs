@@ -259,21 +259,27 @@ namespace Ralnedor.SharePointInstaller
         }
     }
 
-    internal class RegisterVersionNumberCommand : SolutionCommand
+    /// <summary>
+    /// Sets the solution's registered version, and puts the earlier one back on rollback.
+    /// </summary>
+    internal abstract class VersionNumberCommand : SolutionCommand
     {
         private Version previous;
         private bool executed;
 
-        internal RegisterVersionNumberCommand(IProcessControl parent, SolutionDefinition solutionDefinition) : base(parent, solutionDefinition) { }
+        protected VersionNumberCommand(IProcessControl parent, SolutionDefinition solutionDefinition) : base(parent, solutionDefinition) { }
 
-        internal override string Description { get { return CommonUIStrings.registerVersionNumberCommand; } }
+        /// <summary>
+        /// The version to register; null unregisters.
+        /// </summary>
+        protected abstract Version Target { get; }
 
         protected internal override bool Execute()
         {
             Parent.Log.EnterMethod();
             previous = solutionDefinition.InstalledVersion;
             executed = true;
-            solutionDefinition.InstalledVersion = new Version(solutionDefinition.Version);
+            solutionDefinition.InstalledVersion = Target;
             return true;
         }
 
@@ -287,32 +293,22 @@ namespace Ralnedor.SharePointInstaller
         }
     }
 
-    internal class UnregisterVersionNumberCommand : SolutionCommand
+    internal class RegisterVersionNumberCommand : VersionNumberCommand
     {
-        private Version previous;
-        private bool executed;
+        internal RegisterVersionNumberCommand(IProcessControl parent, SolutionDefinition solutionDefinition) : base(parent, solutionDefinition) { }
 
+        internal override string Description { get { return CommonUIStrings.registerVersionNumberCommand; } }
+
+        protected override Version Target { get { return new Version(solutionDefinition.Version); } }
+    }
+
+    internal class UnregisterVersionNumberCommand : VersionNumberCommand
+    {
         internal UnregisterVersionNumberCommand(IProcessControl parent, SolutionDefinition solutionDefinition) : base(parent, solutionDefinition) { }
 
         internal override string Description { get { return CommonUIStrings.unregisterVersionNumberCommand; } }
 
-        protected internal override bool Execute()
-        {
-            Parent.Log.EnterMethod();
-            previous = solutionDefinition.InstalledVersion;
-            executed = true;
-            solutionDefinition.InstalledVersion = null;
-            return true;
-        }
-
-        protected internal override bool Rollback()
-        {
-            Parent.Log.EnterMethod();
-            if (executed)
-                solutionDefinition.InstalledVersion = previous;
-            executed = false;
-            return true;
-        }
+        protected override Version Target { get { return null; } }
     }
 
     /// <summary>
