@@ -33,16 +33,26 @@ namespace Ralnedor.SharePointInstaller
         /// </summary>
         protected virtual void Deactivated(Guid owner) { }
 
+        /// <summary>
+        /// The target owners and, when the run reactivates what it deactivated, the owners recorded
+        /// by the deactivation, each once.
+        /// </summary>
+        protected IEnumerable<Guid> AndPreviouslyDeactivated(IEnumerable<Guid> targets, List<Guid> deactivated)
+        {
+            return (Parent.ActivatePreviousFeatures ? targets.Concat(deactivated) : targets).Distinct();
+        }
+
         protected internal override bool Execute()
         {
             Parent.Log.EnterMethod(activate);
-            if (FeatureIds == null || FeatureIds.Count == 0)
+            List<Guid> featureIds = FeatureIds;
+            if (featureIds == null || featureIds.Count == 0)
                 return true;
             foreach (var target in Targets)
             {
-                foreach (Guid featureId in FeatureIds)
+                SPFeatureCollection features = target.Value();
+                foreach (Guid featureId in featureIds)
                 {
-                    SPFeatureCollection features = target.Value();
                     if ((features[featureId] != null) == activate)
                         continue;
                     if (activate)
@@ -136,10 +146,8 @@ namespace Ralnedor.SharePointInstaller
         {
             get
             {
-                IEnumerable<Guid> ids = (applications ?? new List<SPWebApplication>()).Select(w => w.Id);
-                if (Parent.ActivatePreviousFeatures)
-                    ids = ids.Concat(Parent.DeactivatedWebApps);
-                return ids.Distinct().Select(Target).ToList();
+                var ids = (applications ?? new List<SPWebApplication>()).Select(w => w.Id);
+                return AndPreviouslyDeactivated(ids, Parent.DeactivatedWebApps).Select(Target).ToList();
             }
         }
     }
@@ -193,10 +201,8 @@ namespace Ralnedor.SharePointInstaller
         {
             get
             {
-                IEnumerable<Guid> ids = (sites ?? new List<SPSite>()).Select(s => s.ID);
-                if (Parent.ActivatePreviousFeatures)
-                    ids = ids.Concat(Parent.DeactivatedSiteCollections);
-                return ids.Distinct().Select(Target).ToList();
+                var ids = (sites ?? new List<SPSite>()).Select(s => s.ID);
+                return AndPreviouslyDeactivated(ids, Parent.DeactivatedSiteCollections).Select(Target).ToList();
             }
         }
     }
