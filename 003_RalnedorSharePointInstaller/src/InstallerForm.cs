@@ -60,8 +60,6 @@ namespace Ralnedor.SharePointInstaller
         /// </summary>
         public List<InstallerControl> ContentControls { get { return contentControls; } }
 
-        public InstallOptions Options { get { return options; } }
-
         public InstallerControl CurrentControl { get { return current >= 0 && current < contentControls.Count ? contentControls[current] : null; } }
 
         public void SetTitle(string title) { titleLabel.Text = title; }

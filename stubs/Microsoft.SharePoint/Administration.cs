@@ -96,11 +96,6 @@ namespace Microsoft.SharePoint.Administration
         {
             get { return new SPServiceInstanceCollection(FarmStore.Snapshot(_ => Element.Elements("ServiceInstance")).Select(SPServiceInstance.Create)); }
         }
-
-        internal SPServiceInstance Instance(string serviceName)
-        {
-            return ServiceInstances.OfType<SPServiceInstance>().FirstOrDefault(i => i.Service.Name == serviceName);
-        }
     }
 
     public class SPServerCollection : IEnumerable
@@ -293,8 +288,6 @@ namespace Microsoft.SharePoint.Administration
             PropertyBag.Write(element, properties);
             TimerRunner.Start();
         }
-
-        public void Delete() { FarmStore.Change(_ => element.Remove()); }
 
         /// <summary>The job's work, run by the timer service.</summary>
         public virtual void Execute(Guid targetInstanceId) { }

@@ -23,8 +23,6 @@ namespace Microsoft.SharePoint
             this.lists = lists.ToArray();
         }
 
-        public int Count { get { return lists.Length; } }
-
         public SPList TryGetList(string listTitle)
         {
             XElement list = lists.FirstOrDefault(l => l.Attr("Title") == listTitle);
@@ -228,8 +226,8 @@ namespace Microsoft.SharePoint
 
         SPField Field(string fieldName)
         {
-            SPField field = list.Fields.Cast<SPField>().FirstOrDefault(f => f.InternalName == fieldName)
-                ?? list.Fields.Cast<SPField>().FirstOrDefault(f => f.Title == fieldName);
+            SPField[] fields = list.Fields.Cast<SPField>().ToArray();
+            SPField field = fields.FirstOrDefault(f => f.InternalName == fieldName) ?? fields.FirstOrDefault(f => f.Title == fieldName);
             if (field == null)
                 throw new ArgumentException("Value does not fall within the expected range.");
             return field;

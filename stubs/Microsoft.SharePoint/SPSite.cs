@@ -186,8 +186,6 @@ namespace Microsoft.SharePoint
             this.parent = parent;
         }
 
-        public int Count { get { return webs.Length; } }
-
         /// <summary>A web of this collection by its URL relative to the site collection, server-relative URL or name;
         /// a web that is not there answers Exists = false.</summary>
         public SPWeb this[string strUrl]

@@ -34,16 +34,16 @@ namespace Microsoft.SharePoint
         /// <summary>The farm file's CurrentUser, added to the web's site collection when new there.</summary>
         internal static SPUser Current(SPWeb web)
         {
-            XElement user = null;
-            FarmStore.Change(root =>
-            {
-                XElement current = root.Element("CurrentUser");
-                XElement site = web.Site.Element;
-                user = site.Elements("User").FirstOrDefault(u => u.Attr("Login") == current.Attr("Login"));
-                if (user == null)
-                    site.Add(user = new XElement("User", new XAttribute("Id", NextId(site)), new XAttribute("Login", current.Attr("Login")),
-                        new XAttribute("Name", current.Attr("Name", current.Attr("Login")))));
-            });
+            XElement site = web.Site.Element, current = FarmStore.Root.Element("CurrentUser");
+            Func<XElement> find = () => site.Elements("User").FirstOrDefault(u => u.Attr("Login") == current.Attr("Login"));
+            XElement user = FarmStore.Locked(_ => find());
+            if (user == null)
+                FarmStore.Change(_ =>
+                {
+                    if ((user = find()) == null)
+                        site.Add(user = new XElement("User", new XAttribute("Id", NextId(site)), new XAttribute("Login", current.Attr("Login")),
+                            new XAttribute("Name", current.Attr("Name", current.Attr("Login")))));
+                });
             return new SPUser(user);
         }
     }
@@ -199,23 +199,8 @@ namespace Microsoft.SharePoint
 
     public enum SPAlertFrequency { Immediate, Daily, Weekly }
 
-    public class SPAlert
-    {
-        readonly XElement element;
-
-        internal SPAlert(XElement element) { this.element = element; }
-
-        public Guid ID { get { return element.Id(); } }
-
-        public string ListTitle { get { return element.Attr("List"); } }
-
-        public SPEventType EventType { get { return (SPEventType)Enum.Parse(typeof(SPEventType), element.Attr("EventType")); } }
-
-        public SPAlertFrequency AlertFrequency { get { return (SPAlertFrequency)Enum.Parse(typeof(SPAlertFrequency), element.Attr("Frequency")); } }
-    }
-
     /// <summary>The alerts of a web, each for the current user on one list.</summary>
-    public class SPAlertCollection : IEnumerable
+    public class SPAlertCollection
     {
         readonly SPWeb web;
 
@@ -229,8 +214,6 @@ namespace Microsoft.SharePoint
                 new XAttribute("EventType", eventType), new XAttribute("Frequency", frequency), new XAttribute("User", user.LoginName))));
             return id;
         }
-
-        public IEnumerator GetEnumerator() { return FarmStore.Snapshot(_ => web.Existing.Elements("Alert")).Select(a => new SPAlert(a)).GetEnumerator(); }
     }
 
     public class SPWebTemplate
@@ -242,8 +225,6 @@ namespace Microsoft.SharePoint
         }
 
         public string Title { get; private set; }
-
-        public string Name { get { return Title + "#0"; } }
 
         /// <summary>The gallery package that offers the template.</summary>
         internal string Package { get; private set; }

@@ -292,11 +292,7 @@ namespace Microsoft.SharePoint
 
     public class SPFeature
     {
-        readonly Guid id;
-
-        internal SPFeature(Guid id) { this.id = id; }
-
-        public Guid DefinitionId { get { return id; } }
+        internal SPFeature() { }
     }
 
     /// <summary>The features activated on a farm, web application or site collection.</summary>
@@ -313,7 +309,7 @@ namespace Microsoft.SharePoint
 
         public SPFeature this[Guid featureId]
         {
-            get { return FarmStore.Locked(_ => owner.Elements("Feature").Any(f => f.Id() == featureId)) ? new SPFeature(featureId) : null; }
+            get { return FarmStore.Locked(_ => owner.Elements("Feature").Any(f => f.Id() == featureId)) ? new SPFeature() : null; }
         }
 
         /// <summary>Activates an installed feature of this scope.</summary>
@@ -326,7 +322,7 @@ namespace Microsoft.SharePoint
                 if (!owner.Elements("Feature").Any(f => f.Id() == featureId))
                     owner.Add(new XElement("Feature", new XAttribute("Id", featureId)));
             });
-            return new SPFeature(featureId);
+            return new SPFeature();
         }
 
         public void Remove(Guid featureId, bool force)
