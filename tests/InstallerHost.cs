@@ -85,7 +85,8 @@ namespace Ralnedor.Tests
 
         /// <summary>
         /// Runs install.exe's wizard with the arguments and the steps: "select &lt;url&gt;" picks the parent
-        /// site, "next" and "cancel" click when the button is enabled, "done" waits for the end of the run,
+        /// site, "next" and "cancel" click when the button is enabled, "log" clicks the progress page's log
+        /// link, "done" waits for the end of the run,
         /// then opens the completion page and finishes. Returns the progress page's last description, then
         /// the completion page's title and details.
         /// </summary>
@@ -159,6 +160,11 @@ namespace Ralnedor.Tests
                     if (!button.Enabled)
                         return;
                     button.PerformClick();
+                    break;
+                case "log":
+                    if (!page.GetType().Name.Equals("InstallProcessControl"))
+                        return;
+                    page.GetType().GetMethod("lnkLogFile_Click", Private).Invoke(page, new object[] { null, EventArgs.Empty });
                     break;
                 case "done":
                     if (!(bool)Field(page, "completed"))

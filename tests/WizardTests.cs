@@ -15,7 +15,12 @@ namespace Ralnedor.Tests
 
         public InstalledWizard()
         {
-            Result = Host.RunWizard(new string[0], "select http://intranet", "next", "done");
+            // xdg-open found first on PATH: notes the path the log link hands it.
+            string opener = Path.Combine(Host.Folder, "xdg-open");
+            File.WriteAllText(opener, "#!/bin/sh\necho \"$1\" > \"$0.txt\"\n");
+            System.Diagnostics.Process.Start("chmod", "+x \"" + opener + "\"").WaitForExit();
+            Environment.SetEnvironmentVariable("PATH", Host.Folder + ":" + Environment.GetEnvironmentVariable("PATH"));
+            Result = Host.RunWizard(new string[0], "select http://intranet", "next", "log", "done");
         }
 
         public XElement Farm { get { return Host.Farm.Root; } }
@@ -48,6 +53,12 @@ namespace Ralnedor.Tests
             Assert.Equal("true", (string)product.Attribute("Deployed"));
             Assert.Equal(3, installed.Farm.Descendants("Feature").Count());
             Assert.DoesNotContain(installed.Farm.Descendants("Solution"), s => (string)s.Attribute("Name") == "ralnedorteamsite.wsp");
+        }
+
+        [Fact]
+        public void LogLinkHandsTheLogToTheDesktopOpener()
+        {
+            Assert.Equal(Path.Combine(installed.Host.Folder, "setup.log"), File.ReadAllText(Path.Combine(installed.Host.Folder, "xdg-open.txt")).Trim());
         }
 
         [Fact]

@@ -643,8 +643,16 @@ namespace Ralnedor.SharePointInstaller
         private void lnkLogFile_Click(object sender, EventArgs e)
         {
             // Process.Start hands the path to the shell, which opens the log with its associated
-            // program.
-            System.Diagnostics.Process.Start(logger.LogLocation);
+            // program. Mono's shell execution does not hand a plain file on to xdg-open, so on Unix
+            // the path goes to xdg-open itself.
+            if (Environment.OSVersion.Platform == PlatformID.Unix)
+            {
+                System.Diagnostics.Process.Start("xdg-open", "\"" + logger.LogLocation + "\"");
+            }
+            else
+            {
+                System.Diagnostics.Process.Start(logger.LogLocation);
+            }
         }
     }
 }
