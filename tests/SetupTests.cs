@@ -10,26 +10,26 @@ namespace Ralnedor.Tests
     public class SetupTests : IDisposable
     {
         readonly string folder = Path.Combine(Path.GetTempPath(), "setup-" + Guid.NewGuid().ToString("N"));
+        static readonly string bin = Path.GetDirectoryName(typeof(SetupTests).Assembly.Location);
 
         public SetupTests()
         {
-            string bin = Path.GetDirectoryName(typeof(SetupTests).Assembly.Location);
             Directory.CreateDirectory(folder);
-            File.Copy(Path.Combine(bin, "setup.exe"), Path.Combine(folder, "setup.exe"));
             File.Copy(Path.Combine(bin, "install.exe.config"), Path.Combine(folder, "install.exe.config"));
         }
 
         public void Dispose() { Directory.Delete(folder, true); }
 
-        /// <summary>Runs setup.exe on a machine whose registry says SharePoint 2013 is installed, or not.</summary>
-        string RunSetup(bool sharePoint2013)
+        /// <summary>Runs setup.exe, saved under this file name, on a machine whose registry says SharePoint 2013 is installed, or not.</summary>
+        string RunSetup(bool sharePoint2013, string launcher = "setup.exe")
         {
+            File.Copy(Path.Combine(bin, "setup.exe"), Path.Combine(folder, launcher), true);
             string registry = Path.Combine(folder, "registry");
             string key = Path.Combine(registry, "LocalMachine", "software", "microsoft", "shared tools", "web server extensions", "15.0");
             Directory.CreateDirectory(key);
             File.WriteAllText(Path.Combine(key, "values.xml"), sharePoint2013
                 ? "<values><value name=\"SharePoint\" type=\"string\">Installed</value></values>" : "<values></values>");
-            var start = new ProcessStartInfo("mono", "setup.exe") { WorkingDirectory = folder, UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true };
+            var start = new ProcessStartInfo("mono", "\"" + launcher + "\"") { WorkingDirectory = folder, UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true };
             start.EnvironmentVariables["MONO_REGISTRY_PATH"] = registry;
             using (Process setup = Process.Start(start))
             {
@@ -45,11 +45,13 @@ namespace Ralnedor.Tests
             get { return XDocument.Load(Path.Combine(folder, "install.exe.config")).Root.Elements("startup").Count(); }
         }
 
-        [Fact]
-        public void OnSharePoint2013TheConfigIsPatchedOnceBeforeInstallIsStarted()
+        [Theory]
+        [InlineData("setup.exe")]
+        [InlineData("Setup (1).exe")]
+        public void OnSharePoint2013TheConfigIsPatchedOnceBeforeInstallIsStarted(string launcher)
         {
-            string output = RunSetup(true);
-            RunSetup(true);
+            string output = RunSetup(true, launcher);
+            RunSetup(true, launcher);
             Assert.Equal(1, StartupElements);
             XElement runtime = XDocument.Load(Path.Combine(folder, "install.exe.config")).Root.Element("startup").Element("supportedRuntime");
             Assert.Equal("v4.0", (string)runtime.Attribute("version"));

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Reflection;
 using System.Xml;
 using Microsoft.Win32;
@@ -15,10 +16,8 @@ namespace Ralnedor.Bootstrap
                 if (GetModernInstalled())
                 {
                     var x = new XmlDocument();
-                    // Derives the config path from this executable's own path by text replacement,
-                    // so it only works when the launcher file is named exactly "setup.exe" and
-                    // sits beside install.exe.
-                    var configpath = Assembly.GetEntryAssembly().Location.Replace("setup.exe", "install.exe.config");
+                    // install.exe.config sits beside this executable, whatever this file is named.
+                    var configpath = Path.Combine(Path.GetDirectoryName(Assembly.GetEntryAssembly().Location), "install.exe.config");
                     x.Load(configpath);
                     var configuration = x.DocumentElement;
                     // The startup element is added only when absent, so an existing one is left as
@@ -34,7 +33,7 @@ namespace Ralnedor.Bootstrap
                         x.Save(configpath);
                     }
                 }
-                System.Diagnostics.Process.Start(Assembly.GetEntryAssembly().Location.Replace("setup.exe", "install.exe"));
+                System.Diagnostics.Process.Start(Path.Combine(Path.GetDirectoryName(Assembly.GetEntryAssembly().Location), "install.exe"));
             }
             catch (Exception ex)
             {
@@ -48,15 +47,17 @@ namespace Ralnedor.Bootstrap
         {
             var searchKey = @"SOFTWARE\Microsoft\Shared Tools\Web Server Extensions\15.0";
             // A missing key means false, not an exception.
-            var sharepointKey = Registry.LocalMachine.OpenSubKey(searchKey);
-            if (sharepointKey != null)
+            using (var sharepointKey = Registry.LocalMachine.OpenSubKey(searchKey))
             {
-                var sharepointVersion = sharepointKey.GetValue("SharePoint");
-                // Equals compares the registry object to a string, so only a string value
-                // "Installed" counts.
-                if (sharepointVersion != null && sharepointVersion.Equals("Installed"))
+                if (sharepointKey != null)
                 {
-                    return true;
+                    var sharepointVersion = sharepointKey.GetValue("SharePoint");
+                    // Equals compares the registry object to a string, so only a string value
+                    // "Installed" counts.
+                    if (sharepointVersion != null && sharepointVersion.Equals("Installed"))
+                    {
+                        return true;
+                    }
                 }
             }
             return false;
