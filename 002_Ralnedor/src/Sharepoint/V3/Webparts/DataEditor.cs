@@ -359,6 +359,9 @@ namespace Ralnedor.Sharepoint.V3.Webparts
         }
 
         SPList _currentList;
+        // The web and site the cached list was read from, when opened for it.
+        SPWeb _currentWeb;
+        SPSite _currentSite;
 
         private SPList CurrentList
         {
@@ -422,22 +425,18 @@ namespace Ralnedor.Sharepoint.V3.Webparts
                 }
                 finally
                 {
-                    // Only the web and site opened from an absolute "http" URL are closed here.
-                    // The context web and its site collection are left open.
+                    // A web opened from the URL, and the site opened from an absolute "http" URL,
+                    // stay open with the cached list; CloseCurrentList closes them. The context
+                    // web and its site collection are left open.
+                    if (current != null &&
+                        txtWebUrl.Text != null &&
+                        !txtWebUrl.Text.Equals(string.Empty))
+                    {
+                        _currentWeb = current;
+                    }
                     if (!needToDispose)
                     {
-                        if (current != null &&
-                            txtWebUrl.Text != null &&
-                            !txtWebUrl.Text.Equals(string.Empty))
-                        {
-                            current.Close();
-                            current.Dispose();
-                        }
-                        if (site != null)
-                        {
-                            site.Close();
-                            site.Dispose();
-                        }
+                        _currentSite = site;
                     }
                 }
 
@@ -456,7 +455,7 @@ namespace Ralnedor.Sharepoint.V3.Webparts
             this.ddlNewsTitle.Items.Clear();
             // Resetting the cache forces CurrentList to resolve against the list that is now
             // selected, not the one from an earlier call.
-            _currentList = null;
+            CloseCurrentList();
 
             foreach (SPView view in CurrentList.Views)
             {
@@ -499,6 +498,32 @@ namespace Ralnedor.Sharepoint.V3.Webparts
                     }
                 }
             }
+        }
+
+        /// <summary>
+        /// Clears the cached list and closes the web and site it was read from.
+        /// </summary>
+        private void CloseCurrentList()
+        {
+            _currentList = null;
+            if (_currentWeb != null)
+            {
+                _currentWeb.Close();
+                _currentWeb.Dispose();
+                _currentWeb = null;
+            }
+            if (_currentSite != null)
+            {
+                _currentSite.Close();
+                _currentSite.Dispose();
+                _currentSite = null;
+            }
+        }
+
+        public override void Dispose()
+        {
+            CloseCurrentList();
+            base.Dispose();
         }
 
         private void btnUpdate_Click(object sender, EventArgs e)
@@ -640,13 +665,13 @@ namespace Ralnedor.Sharepoint.V3.Webparts
                 ddlLinkUrl.SelectedValue = qlWepPart.LinkColumnName;
                 ddlLinkTitle.SelectedValue = qlWepPart.LinkTitleColumnName;
                 ddlNewsTitle.SelectedValue = qlWepPart.NewsColumnName;
-                ddlSortOrder.SelectedValue = qlWepPart.SortByDate.ToString();
-                ddlHorAlign.SelectedValue = qlWepPart.HorizontalAlignment.ToString();
-                ddlVerAlign.SelectedValue = qlWepPart.VerticalAlignment.ToString();
             }
             catch { }
             // These are set outside the try block so they always load, even if a saved list, view
             // or column no longer exists.
+            ddlSortOrder.SelectedValue = qlWepPart.SortByDate.ToString();
+            ddlHorAlign.SelectedValue = qlWepPart.HorizontalAlignment.ToString();
+            ddlVerAlign.SelectedValue = qlWepPart.VerticalAlignment.ToString();
             chkShowLinks.Checked = qlWepPart.ShowLinks;
             chkRandomize.Checked = qlWepPart.Randomize;
             txtSlideDelay.Text = qlWepPart.SlideDelay.ToString();
@@ -736,23 +761,20 @@ namespace Ralnedor.Sharepoint.V3.Webparts
             }
             finally
             {
-                // As in CurrentList, only a web and site opened from an absolute URL are closed.
-                // The context objects are never disposed here.
-                if (!needToDispose)
+                // A web opened from the URL is closed, and so is a site opened from an absolute
+                // URL. The context objects are never disposed here.
+                if (current != null)
                 {
-                    if (current != null)
+                    if (txtWebUrl.Text != null && !txtWebUrl.Text.Equals(string.Empty))
                     {
-                        if (txtWebUrl.Text != null && !txtWebUrl.Text.Equals(string.Empty))
-                        {
-                            current.Close();
-                            current.Dispose();
-                        }
+                        current.Close();
+                        current.Dispose();
                     }
-                    if (site != null)
-                    {
-                        site.Close();
-                        site.Dispose();
-                    }
+                }
+                if (!needToDispose && site != null)
+                {
+                    site.Close();
+                    site.Dispose();
                 }
             }
         }

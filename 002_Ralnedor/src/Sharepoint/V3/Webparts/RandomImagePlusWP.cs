@@ -199,11 +199,13 @@ namespace Ralnedor.Sharepoint.V3.Webparts
                 {
                     SPSite siteInSameSite = SPContext.Current.Site;
                     web = siteInSameSite.AllWebs[WebUrl];
+                    dispose = false;
                 }
                 else
                 {
                     SPWeb webInSameSite = SPContext.Current.Web;
                     web = webInSameSite.Webs[WebUrl];
+                    dispose = false;
                 }
 
 
@@ -361,7 +363,7 @@ namespace Ralnedor.Sharepoint.V3.Webparts
                         if (item[columnName] != null)
                         {
                             
-                            rotatorImages.AppendFormat("_WPQ_Pic[{0}] = '{1}';\n", i++, item[columnName].ToString().Replace("\r\n", "").Replace("'", "%27"));
+                            rotatorImages.AppendFormat("_WPQ_Pic[{0}] = '{1}';\n", i++, item[columnName].ToString().Replace("\r\n", "").Replace("%", "%25").Replace("\\", "%5C").Replace("\r", "%0D").Replace("\n", "%0A").Replace("'", "%27"));
                         }
                     }
                 }
@@ -379,7 +381,8 @@ namespace Ralnedor.Sharepoint.V3.Webparts
                         SPQuery query = new SPQuery(view);
                         items = list.GetItems(query);
                     }
-                    else
+                    // Without a view, items already fetched in date order keep that order.
+                    else if (Randomize || this.SortByDate == SortItemsOrder.None)
                     {
                         items = list.Items;
                     }
@@ -389,7 +392,7 @@ namespace Ralnedor.Sharepoint.V3.Webparts
                     foreach (SPListItem item in items)
                     { 
                         string link = "#";
-                        string title = item.File == null || string.IsNullOrEmpty(item.File.Name) ? "" : item.File.Name.Substring(0, item.File.Name.LastIndexOf('.'));
+                        string title = item.File == null || string.IsNullOrEmpty(item.File.Name) ? "" : System.IO.Path.GetFileNameWithoutExtension(item.File.Name);
                         if (item[linkColumnName] != null)
                         {
                             SPFieldUrlValue urlValue = new SPFieldUrlValue(item[linkColumnName].ToString());
@@ -412,7 +415,8 @@ namespace Ralnedor.Sharepoint.V3.Webparts
                         SPQuery query = new SPQuery(view);
                         items = list.GetItems(query);
                     }
-                    else
+                    // Without a view, items already fetched in date order keep that order.
+                    else if (Randomize || this.SortByDate == SortItemsOrder.None)
                     {
                         items = list.Items;
                     }
@@ -543,7 +547,7 @@ else
                                     }}
                                     function _WPQ_runSlideShow() {{
                                     if (document.all) {{
-                                    document.images._WPQ_SlideShow.style.filter=""blendTrans(duration=_WPQ_crossFadeDuration)"";
+                                    document.images._WPQ_SlideShow.style.filter=""blendTrans(duration="" + _WPQ_crossFadeDuration + "")"";
                                     document.images._WPQ_SlideShow.filters.blendTrans.Apply();
                                     }}
 
