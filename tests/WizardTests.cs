@@ -141,6 +141,7 @@ namespace Ralnedor.Tests
             {
                 string[] result = host.RunWizard(new string[0], "select http://intranet", "next", "cancel", "done");
                 Assert.Equal("The rollback finished successfully.", result[0]);
+                Assert.Equal("The installation failed.", result[1]);
                 Assert.Empty(host.Farm.Root.Descendants("Feature"));
                 Assert.DoesNotContain(host.Farm.Root.Descendants("Web"), w => (string)w.Attribute("Url") == "http://intranet/team");
             }

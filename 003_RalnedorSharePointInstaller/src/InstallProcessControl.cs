@@ -560,18 +560,18 @@ namespace Ralnedor.SharePointInstaller
             switch (Form.Operation)
             {
                 case InstallOperation.Install:
-                // Rollback shares the install titles.
+                // Rollback shares the install titles. A cancelled run takes the error title.
                 case InstallOperation.Rollback:
-                    completionControl.Title = errors == 0 ? Resources.CommonUIStrings.installSuccess : Resources.CommonUIStrings.installError;
+                    completionControl.Title = errors == 0 && !requestCancel ? Resources.CommonUIStrings.installSuccess : Resources.CommonUIStrings.installError;
                     break;
                 case InstallOperation.Upgrade:
                     completionControl.Title = errors == 0 ? Resources.CommonUIStrings.upgradeSuccess : Resources.CommonUIStrings.upgradeError;
                     break;
                 case InstallOperation.Repair:
-                    completionControl.Title = errors == 0 ? Resources.CommonUIStrings.repairSuccess : Resources.CommonUIStrings.repairError;
+                    completionControl.Title = errors == 0 && !requestCancel ? Resources.CommonUIStrings.repairSuccess : Resources.CommonUIStrings.repairError;
                     break;
                 case InstallOperation.Uninstall:
-                    completionControl.Title = errors == 0 ? Resources.CommonUIStrings.uninstallSuccess : Resources.CommonUIStrings.uninstallError;
+                    completionControl.Title = errors == 0 && !requestCancel ? Resources.CommonUIStrings.uninstallSuccess : Resources.CommonUIStrings.uninstallError;
                     break;
                 default:
                     break;

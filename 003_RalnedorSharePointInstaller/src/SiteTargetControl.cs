@@ -62,7 +62,7 @@ namespace Ralnedor.SharePointInstaller
             // The parent URL, a slash, then the typed name: a parent of .../sites/a and the name
             // team give .../sites/a/team.
             options.WebUrl = 
-                    tvParent.SelectedNode.Tag.ToString() + "/" + txtUrl.Text;
+                    tvParent.SelectedNode.Tag.ToString() + "/" + txtUrl.Text.Trim();
         }
 
         /// <summary>
@@ -167,6 +167,7 @@ namespace Ralnedor.SharePointInstaller
 
             List<TreeNode> nodes = new List<TreeNode>();
             foreach (SPSite site in webInfo.Application.Sites)
+            using (site)
             {
                 if (site.RootWeb.DoesUserHavePermissions(SPBasePermissions.ManageSubwebs))
                 {
@@ -175,14 +176,17 @@ namespace Ralnedor.SharePointInstaller
             }
 
             // The nodes are added before SetEnableNext runs, so the check sees the new tree.
-            tvParent.Invoke(new SetNodesDelegate(SetTreeNodes), nodes);
+            tvParent.Invoke(new SetNodesDelegate(SetTreeNodes), nodes, webInfo);
             tvParent.Invoke(new Action(SetEnableNext));
         }
 
-        private delegate void SetNodesDelegate(List<TreeNode> nodes);
+        private delegate void SetNodesDelegate(List<TreeNode> nodes, WebApplicationInfo webInfo);
 
-        private void SetTreeNodes(List<TreeNode> nodes)
+        private void SetTreeNodes(List<TreeNode> nodes, WebApplicationInfo webInfo)
         {
+            // The nodes of a web application that is no longer selected are dropped.
+            if (cbWebApp.SelectedItem != webInfo)
+                return;
             tvParent.Nodes.AddRange(nodes.ToArray());
             Form.UseWaitCursor = false;
         }
@@ -206,6 +210,7 @@ namespace Ralnedor.SharePointInstaller
         private void FillSubsites(TreeNode node, SPWeb web)
         {
             foreach (SPWeb child in web.Webs)
+            using (child)
             {
                 if (child.DoesUserHavePermissions(SPBasePermissions.ManageSubwebs))
                 {
@@ -256,6 +261,7 @@ namespace Ralnedor.SharePointInstaller
                     using (SPWeb spWeb = spSite.OpenWeb())
                     {
                         foreach (SPWeb web in spWeb.Webs)
+                        using (web)
                         {
                             // Exact, case-sensitive string comparison against the trimmed name.
                             if (web.Url == spWeb.Url + "/" + txtUrl.Text.Trim())

@@ -81,14 +81,14 @@ namespace Ralnedor.SharePointInstaller.Ralnedor {
 
                     // 1033 is the English (US) locale. Unique permissions are the inverse of
                     // InheritPermissions, and an existing web at that URL is not converted.
-                    SPWeb newWeb = web.Webs.Add(
+                    using (SPWeb newWeb = web.Webs.Add(
 						WebUrl.Substring(WebUrl.LastIndexOf("/") + 1),
                     	WebTitle,
                     	"",
                     	1033,
                     	template,
                     	!InheritPermissions,
-                        false);
+                        false)) {
                         
                         Parent.Log.Log("Web site {0} created" , newWeb.Url);
                         // Shared navigation reuses the parent's top bar. Otherwise the new web
@@ -109,7 +109,7 @@ namespace Ralnedor.SharePointInstaller.Ralnedor {
                         web.Update();
 
                         }
-                    
+                    }
                 }
             }        
         }

@@ -99,9 +99,8 @@ namespace Ralnedor.SharePointInstaller.Ralnedor
             else
             {
                 Parent.Log.Info("Could not find Smart Alert Pro plug-in at " + assemblyFile);
+                return;
             }
-            // The load is attempted even when the file was not found, so a missing plug-in
-            // surfaces as an exception from LoadFile.
             var instance = Assembly.LoadFile(assemblyFile).CreateInstance("Ralnedor.SAPAddin.AlertWrapper");
 
             if (instance is IProductAddin)
