@@ -12,12 +12,13 @@ namespace Ralnedor.Bootstrap
         {
             try
             {
+                // install.exe and its config sit beside this executable, whatever this file is named.
+                var folder = Path.GetDirectoryName(Assembly.GetEntryAssembly().Location);
                 // net 4.0 vs. net 4.5 hack to allow executing install.exe by setup.exe
                 if (GetModernInstalled())
                 {
                     var x = new XmlDocument();
-                    // install.exe.config sits beside this executable, whatever this file is named.
-                    var configpath = Path.Combine(Path.GetDirectoryName(Assembly.GetEntryAssembly().Location), "install.exe.config");
+                    var configpath = Path.Combine(folder, "install.exe.config");
                     x.Load(configpath);
                     var configuration = x.DocumentElement;
                     // The startup element is added only when absent, so an existing one is left as
@@ -33,7 +34,7 @@ namespace Ralnedor.Bootstrap
                         x.Save(configpath);
                     }
                 }
-                System.Diagnostics.Process.Start(Path.Combine(Path.GetDirectoryName(Assembly.GetEntryAssembly().Location), "install.exe"));
+                System.Diagnostics.Process.Start(Path.Combine(folder, "install.exe"));
             }
             catch (Exception ex)
             {

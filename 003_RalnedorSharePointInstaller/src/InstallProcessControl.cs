@@ -557,21 +557,23 @@ namespace Ralnedor.SharePointInstaller
                 completionControl.Details = completionControl.Details + s + "\r\n";
             }
 
+            // A cancelled run takes the error title.
+            bool succeeded = errors == 0 && !requestCancel;
             switch (Form.Operation)
             {
                 case InstallOperation.Install:
-                // Rollback shares the install titles. A cancelled run takes the error title.
+                // Rollback shares the install titles.
                 case InstallOperation.Rollback:
-                    completionControl.Title = errors == 0 && !requestCancel ? Resources.CommonUIStrings.installSuccess : Resources.CommonUIStrings.installError;
+                    completionControl.Title = succeeded ? Resources.CommonUIStrings.installSuccess : Resources.CommonUIStrings.installError;
                     break;
                 case InstallOperation.Upgrade:
-                    completionControl.Title = errors == 0 ? Resources.CommonUIStrings.upgradeSuccess : Resources.CommonUIStrings.upgradeError;
+                    completionControl.Title = succeeded ? Resources.CommonUIStrings.upgradeSuccess : Resources.CommonUIStrings.upgradeError;
                     break;
                 case InstallOperation.Repair:
-                    completionControl.Title = errors == 0 && !requestCancel ? Resources.CommonUIStrings.repairSuccess : Resources.CommonUIStrings.repairError;
+                    completionControl.Title = succeeded ? Resources.CommonUIStrings.repairSuccess : Resources.CommonUIStrings.repairError;
                     break;
                 case InstallOperation.Uninstall:
-                    completionControl.Title = errors == 0 && !requestCancel ? Resources.CommonUIStrings.uninstallSuccess : Resources.CommonUIStrings.uninstallError;
+                    completionControl.Title = succeeded ? Resources.CommonUIStrings.uninstallSuccess : Resources.CommonUIStrings.uninstallError;
                     break;
                 default:
                     break;
