@@ -2,7 +2,7 @@ using System;
 using Microsoft.Win32;
 using Syrilix.SharePointInstaller;
 
-// J14: writes a setting, reads it back from the 64-bit view, and reads a value of the 32-bit view.
+// Writes a setting, reads it back from the 64-bit view, and reads a value of the 32-bit view.
 class Program
 {
     static void Main()

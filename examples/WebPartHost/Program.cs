@@ -7,7 +7,7 @@ using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
 using Ralnedor.Sharepoint.V3.Webparts;
 
-// J12, J13: does SharePoint's part for one page request, and no more. It renders the web part, then edits
+// Does SharePoint's part for one page request, and no more. It renders the web part, then edits
 // its data settings through DataEditor as the editor zone would.
 class Program
 {
