@@ -15,23 +15,23 @@ namespace Ralnedor.Bootstrap
                 // install.exe and its config sit beside this executable, whatever this file is named.
                 var folder = Path.GetDirectoryName(Assembly.GetEntryAssembly().Location);
                 // net 4.0 vs. net 4.5 hack to allow executing install.exe by setup.exe
-                if (GetModernInstalled())
+                if (IsSharePoint2013Installed())
                 {
-                    var x = new XmlDocument();
+                    var config = new XmlDocument();
                     var configpath = Path.Combine(folder, "install.exe.config");
-                    x.Load(configpath);
-                    var configuration = x.DocumentElement;
+                    config.Load(configpath);
+                    var configuration = config.DocumentElement;
                     // The startup element is added only when absent, so an existing one is left as
                     // is and the file is saved once.
                     if (configuration.SelectSingleNode("startup") == null)
                     {
-                        var startup = x.CreateElement("startup");
+                        var startup = config.CreateElement("startup");
                         configuration.AppendChild(startup);
-                        var supported = x.CreateElement("supportedRuntime");
+                        var supported = config.CreateElement("supportedRuntime");
                         supported.SetAttribute("version", "v4.0");
                         supported.SetAttribute("sku", ".NETFramework,Version=v4.0");
                         startup.AppendChild(supported);
-                        x.Save(configpath);
+                        config.Save(configpath);
                     }
                 }
                 System.Diagnostics.Process.Start(Path.Combine(folder, "install.exe"));
@@ -44,7 +44,7 @@ namespace Ralnedor.Bootstrap
             }
         }
 
-        private static bool GetModernInstalled()
+        private static bool IsSharePoint2013Installed()
         {
             var searchKey = @"SOFTWARE\Microsoft\Shared Tools\Web Server Extensions\15.0";
             // A missing key means false, not an exception.
@@ -52,10 +52,10 @@ namespace Ralnedor.Bootstrap
             {
                 if (sharepointKey != null)
                 {
-                    var sharepointVersion = sharepointKey.GetValue("SharePoint");
+                    var sharepointState = sharepointKey.GetValue("SharePoint");
                     // Equals compares the registry object to a string, so only a string value
                     // "Installed" counts.
-                    if (sharepointVersion != null && sharepointVersion.Equals("Installed"))
+                    if (sharepointState != null && sharepointState.Equals("Installed"))
                     {
                         return true;
                     }
