@@ -81,8 +81,8 @@ namespace Ralnedor.SharePointInstaller
         /// </summary>
         public List<Guid> DeactivatedWebApps { get { return webAppIds; } }
 
-        List<Guid> siteCollectiondIds = new List<Guid>();
-        public List<Guid> DeactivatedSiteCollections { get { return siteCollectiondIds; } }
+        List<Guid> siteCollectionIds = new List<Guid>();
+        public List<Guid> DeactivatedSiteCollections { get { return siteCollectionIds; } }
 
         public bool ActivatePreviousFeatures
         {

@@ -242,10 +242,10 @@ namespace Ralnedor.SharePointInstaller
 
             if (enableNext)
             {
-                string site = txtUrl.Text.Trim();
+                string urlName = txtUrl.Text.Trim();
 
                 // Check letters in the URL
-                foreach (char ch in site)
+                foreach (char ch in urlName)
                 {
                     // Stops at the first illegal character, so the existence check is skipped.
                     if (!SPEncode.IsLegalCharInUrl(ch))

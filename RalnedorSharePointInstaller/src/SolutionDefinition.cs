@@ -142,14 +142,14 @@ namespace Ralnedor.SharePointInstaller
 			}
 		}
 
-		internal bool IsDeployed(IList<SPWebApplication> was)
+		internal bool IsDeployed(IList<SPWebApplication> webApplications)
 		{
 			SPSolution solution = SPFarm.Local.Solutions[this.Id];
 			// A solution without web application resources counts as deployed; an empty list also
 			// yields true.
 			if (!solution.ContainsWebApplicationResource)
 				return true;
-			foreach (SPWebApplication webApplication in was)
+			foreach (SPWebApplication webApplication in webApplications)
 			{
 				if (!solution.DeployedWebApplications.Contains(webApplication))
 				{

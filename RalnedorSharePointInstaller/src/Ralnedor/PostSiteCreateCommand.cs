@@ -180,7 +180,7 @@ namespace Ralnedor.SharePointInstaller.Ralnedor
             HandleColumnPermissions(doc, web, tasks);
             HandleValidationPermissions(doc, web, tasks);
             HandleDefaultPermissions(doc, web, tasks);
-            HandlerViewPermissions(doc, web, tasks);
+            HandleViewPermissions(doc, web, tasks);
 
             SaveListProperties(list, doc);
 
@@ -239,7 +239,7 @@ namespace Ralnedor.SharePointInstaller.Ralnedor
         /// "account$suffix" items. A match on account replaces it with "g:&lt;groupId&gt;" and
         /// keeps the suffix, e.g. "old$2" becomes "g:15$2".
         /// </summary>
-        private void HandlerViewPermissions(XmlDocument doc, SPWeb web, IEnumerable<PostSiteCreateTask> tasks)
+        private void HandleViewPermissions(XmlDocument doc, SPWeb web, IEnumerable<PostSiteCreateTask> tasks)
         {
             XmlNode node = doc.DocumentElement.SelectSingleNode("IWFieldsViewsSettings");
 

@@ -14,14 +14,14 @@ namespace Ralnedor.SharePointInstaller.Silent {
 	/// </summary>
 	class SilentInstaller : IProcessControl {
 		private readonly List<Guid> webAppIds = new List<Guid>();
-		private readonly List<Guid> siteCollectiondIds = new List<Guid>();
+		private readonly List<Guid> siteCollectionIds = new List<Guid>();
 
 		public List<Guid> DeactivatedWebApps {
 			get { return webAppIds; }
 		}
 
 		public List<Guid> DeactivatedSiteCollections {
-			get { return siteCollectiondIds; }
+			get { return siteCollectionIds; }
 		}
 
 		public bool ActivatePreviousFeatures {
@@ -108,8 +108,7 @@ namespace Ralnedor.SharePointInstaller.Silent {
                 else {
 
                     //create rollback commands - all that was done until now
-                    for (int i = executeCommands.Count - 1; i
-                                                            >= 0; i--) {
+                    for (int i = executeCommands.Count - 1; i >= 0; i--) {
                         // The rollback list is the commands scheduled so far, in reverse order, so
                         // they are undone last-first. Commands added after this point never have
                         // Rollback called.
@@ -210,11 +209,11 @@ namespace Ralnedor.SharePointInstaller.Silent {
 			wssInstalledCheck.ErrorText = CommonUIStrings.wssCheckErrorText;
 			checks.Add(wssInstalledCheck);
 
-			SPVersionCheck spStatusCheck = new SPVersionCheck(log);
-			spStatusCheck.QuestionText = CommonUIStrings.spVerCheckQuestionText;
-			spStatusCheck.OkText =CommonUIStrings.spVerCheckOkText;
-			spStatusCheck.ErrorText = CommonUIStrings.spVerCheckErrorText;
-			checks.Add(spStatusCheck);
+			SPVersionCheck spVersionCheck = new SPVersionCheck(log);
+			spVersionCheck.QuestionText = CommonUIStrings.spVerCheckQuestionText;
+			spVersionCheck.OkText =CommonUIStrings.spVerCheckOkText;
+			spVersionCheck.ErrorText = CommonUIStrings.spVerCheckErrorText;
+			checks.Add(spVersionCheck);
 
 			AdminRightsCheck adminRightsCheck = new AdminRightsCheck(log);
 			adminRightsCheck.QuestionText = CommonUIStrings.adminRightsCheckQuestionText;

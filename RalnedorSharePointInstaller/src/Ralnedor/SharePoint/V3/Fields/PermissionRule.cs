@@ -23,7 +23,7 @@ public class PermissionRule
     /// </summary>
     public static PermissionRule Deserialize(string field)
     {
-        PermissionRule fpp = null;
+        PermissionRule rule = null;
         if (!string.IsNullOrEmpty(field))
         {
             var p = field.Split('|');
@@ -34,7 +34,7 @@ public class PermissionRule
                 // unparsable, TryParse sets it to false.
                 bool.TryParse(p[5], out  userBelongs);
             }
-            fpp = new PermissionRule()
+            rule = new PermissionRule()
                       {
                           FieldInternalName = p[0],
                           PermissionLevel = p[1],
@@ -47,7 +47,7 @@ public class PermissionRule
                           UserLookupFieldName = p.Length > 8 ? p[8] : null
                       };
         }
-        return fpp;
+        return rule;
     }
 
     public string Conditions { get; set; }
