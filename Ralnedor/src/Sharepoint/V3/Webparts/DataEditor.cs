@@ -225,16 +225,16 @@ namespace Ralnedor.Sharepoint.V3.Webparts
             lblSlideDelay.ToolTip = LocalizedStrings.GetRandomImagePlusString("SlideDelayDesc");
             pnlSlideDelayBody.Controls.Add(lblSlideDelay);
 
-            Panel pnlTransintionTimeBody;
-            Panel pnlTransintionTime;
-            AddSectionRow(true, false, out pnlTransintionTimeBody, out pnlTransintionTime);
+            Panel pnlTransitionTimeBody;
+            Panel pnlTransitionTime;
+            AddSectionRow(true, false, out pnlTransitionTimeBody, out pnlTransitionTime);
 
             txtTransitionTime = new TextBox();
             txtTransitionTime.ID = "txtTransitionTime";
-            pnlTransintionTime.Controls.Add(txtTransitionTime);
+            pnlTransitionTime.Controls.Add(txtTransitionTime);
 
             RangeValidator rvTransitionTime = new RangeValidator();
-            pnlTransintionTime.Controls.Add(rvTransitionTime);
+            pnlTransitionTime.Controls.Add(rvTransitionTime);
             rvTransitionTime.CssClass = "ms-error";
             rvTransitionTime.Display = ValidatorDisplay.Dynamic;
             rvTransitionTime.ErrorMessage = "Enter integer starting with 0";
@@ -246,7 +246,7 @@ namespace Ralnedor.Sharepoint.V3.Webparts
             Label lblTransitionTime = new Label();
             lblTransitionTime.Text = LocalizedStrings.GetRandomImagePlusString("TransitionInterval");
             lblTransitionTime.ToolTip = LocalizedStrings.GetRandomImagePlusString("TransitionIntervalDescVerticalAlignment");
-            pnlTransintionTimeBody.Controls.Add(lblTransitionTime);
+            pnlTransitionTimeBody.Controls.Add(lblTransitionTime);
 
             Panel pnlWidthBody;
             Panel pnlWidth;
@@ -375,7 +375,7 @@ namespace Ralnedor.Sharepoint.V3.Webparts
 
                 SPWeb current = null;
                 SPSite site = null;
-                bool needToDispose = true;
+                bool isContextSite = true;
 
                 try
                 {
@@ -394,20 +394,18 @@ namespace Ralnedor.Sharepoint.V3.Webparts
                             site = new SPSite(this.txtWebUrl.Text);
                             site.CatchAccessDeniedException = false;
                             current = site.OpenWeb();
-                            needToDispose = false;
+                            isContextSite = false;
                         }
                         else if (this.txtWebUrl.Text.StartsWith("/")
                             || this.txtWebUrl.Text.StartsWith(@"\"))
                         {
-                            SPWeb tempWeb = Microsoft.SharePoint.SPContext.Current.Web;
-                            site = tempWeb.Site;
+                            site = Microsoft.SharePoint.SPContext.Current.Web.Site;
                             site.CatchAccessDeniedException = false;
                             current = site.OpenWeb(this.txtWebUrl.Text);
                         }
                         else
                         {
-                            SPWeb tempWeb = Microsoft.SharePoint.SPContext.Current.Web;
-                            current = tempWeb.Webs[this.txtWebUrl.Text];
+                            current = Microsoft.SharePoint.SPContext.Current.Web.Webs[this.txtWebUrl.Text];
                         }
                         
                     }
@@ -434,7 +432,7 @@ namespace Ralnedor.Sharepoint.V3.Webparts
                     {
                         _currentWeb = current;
                     }
-                    if (!needToDispose)
+                    if (!isContextSite)
                     {
                         _currentSite = site;
                     }
@@ -552,13 +550,13 @@ namespace Ralnedor.Sharepoint.V3.Webparts
 
             if (bBody)
             {
-                Panel pnlSectionBody1 = new Panel();
-                pnlSectionBody1.CssClass = "UserSectionBody";
-                td.Controls.Add(pnlSectionBody1);
+                Panel pnlSectionBodyOuter = new Panel();
+                pnlSectionBodyOuter.CssClass = "UserSectionBody";
+                td.Controls.Add(pnlSectionBodyOuter);
 
                 pnlSectionBody = new Panel();
                 pnlSectionBody.CssClass = "UserControlGroup";
-                pnlSectionBody1.Controls.Add(pnlSectionBody);
+                pnlSectionBodyOuter.Controls.Add(pnlSectionBody);
                 pnlSectionBody.Wrap = false;
             }
             else
@@ -589,46 +587,46 @@ namespace Ralnedor.Sharepoint.V3.Webparts
             // Child controls must exist before their values are read. This can run before
             // CreateChildControls on the same request.
             this.EnsureChildControls();
-            RandomImagePlusWP qlWepPart = this.WebPartToEdit as RandomImagePlusWP;
+            RandomImagePlusWP webPart = this.WebPartToEdit as RandomImagePlusWP;
 
             // Any parse failure, such as non-numeric text or an unknown enum name, is shown in
             // lblError. Returning false keeps the editor open. Properties assigned before the
             // failure stay changed on the web part.
             try
             {
-                qlWepPart.WebUrl = this.txtWebUrl.Text;
-                qlWepPart.ListName = this.ddlLists.SelectedValue;
-                qlWepPart.ViewName = this.ddlViews.SelectedValue;
+                webPart.WebUrl = this.txtWebUrl.Text;
+                webPart.ListName = this.ddlLists.SelectedValue;
+                webPart.ViewName = this.ddlViews.SelectedValue;
 
-                qlWepPart.ImageHeight = int.Parse(this.txtHeight.Text);
-                qlWepPart.ImageWidth = int.Parse(this.txtWidth.Text);
+                webPart.ImageHeight = int.Parse(this.txtHeight.Text);
+                webPart.ImageWidth = int.Parse(this.txtWidth.Text);
 
-                qlWepPart.ShowLinks = this.chkShowLinks.Checked;
-                qlWepPart.ShowNews = this.chkShowNews.Checked;
+                webPart.ShowLinks = this.chkShowLinks.Checked;
+                webPart.ShowNews = this.chkShowNews.Checked;
                 
-                qlWepPart.LinkColumnName = this.ddlLinkUrl.SelectedValue;
-                qlWepPart.LinkTitleColumnName = this.ddlLinkTitle.SelectedValue;
-                qlWepPart.NewsColumnName = this.ddlNewsTitle.SelectedValue;
+                webPart.LinkColumnName = this.ddlLinkUrl.SelectedValue;
+                webPart.LinkTitleColumnName = this.ddlLinkTitle.SelectedValue;
+                webPart.NewsColumnName = this.ddlNewsTitle.SelectedValue;
 
-                qlWepPart.Randomize = this.chkRandomize.Checked;
+                webPart.Randomize = this.chkRandomize.Checked;
                 // Empty timing fields leave the web part's current SlideDelay and TransTime
                 // unchanged.
                 if (!string.IsNullOrEmpty(txtSlideDelay.Text))
                 {
-                    qlWepPart.SlideDelay = int.Parse(this.txtSlideDelay.Text);
+                    webPart.SlideDelay = int.Parse(this.txtSlideDelay.Text);
                 }
 
                 if (!string.IsNullOrEmpty(this.txtTransitionTime.Text))
                 {
-                    qlWepPart.TransTime = int.Parse(this.txtTransitionTime.Text);
+                    webPart.TransTime = int.Parse(this.txtTransitionTime.Text);
                 }
 
                 // Enum.Parse is case-sensitive here and expects the exact names placed in the
                 // dropdowns.
-                qlWepPart.HorizontalAlignment = (HorizontalAlign)Enum.Parse(typeof(HorizontalAlign), this.ddlHorAlign.SelectedValue);
-                qlWepPart.VerticalAlignment = (VerticalAlign)Enum.Parse(typeof(VerticalAlign), this.ddlVerAlign.SelectedValue);
+                webPart.HorizontalAlignment = (HorizontalAlign)Enum.Parse(typeof(HorizontalAlign), this.ddlHorAlign.SelectedValue);
+                webPart.VerticalAlignment = (VerticalAlign)Enum.Parse(typeof(VerticalAlign), this.ddlVerAlign.SelectedValue);
                 
-                qlWepPart.SortByDate = (SortItemsOrder)Enum.Parse(typeof(SortItemsOrder), this.ddlSortOrder.SelectedValue);
+                webPart.SortByDate = (SortItemsOrder)Enum.Parse(typeof(SortItemsOrder), this.ddlSortOrder.SelectedValue);
 
                 return true;
             }
@@ -645,43 +643,43 @@ namespace Ralnedor.Sharepoint.V3.Webparts
         public override void SyncChanges()
         {
             this.EnsureChildControls();
-            RandomImagePlusWP qlWepPart = this.WebPartToEdit as RandomImagePlusWP;
+            RandomImagePlusWP webPart = this.WebPartToEdit as RandomImagePlusWP;
 
             // The URL and captions flag must be set before BindLists, because BindLists picks the
             // web from the URL and the list filter from the flag.
-            txtWebUrl.Text = qlWepPart.WebUrl;
-            chkShowNews.Checked = qlWepPart.ShowNews;
+            txtWebUrl.Text = webPart.WebUrl;
+            chkShowNews.Checked = webPart.ShowNews;
             BindLists();
             // Assigning a SelectedValue that is not in the list throws. The empty catch lets the
             // remaining fields still load. It also means that once one assignment fails, the
             // selections after it in this block are skipped.
             try
             {
-                ddlLists.SelectedValue = qlWepPart.ListName;
+                ddlLists.SelectedValue = webPart.ListName;
                 // The views and columns must be refilled for the restored list before their saved
                 // values can be selected.
                 ChangeListDependencies();
-                ddlViews.SelectedValue = qlWepPart.ViewName;
-                ddlLinkUrl.SelectedValue = qlWepPart.LinkColumnName;
-                ddlLinkTitle.SelectedValue = qlWepPart.LinkTitleColumnName;
-                ddlNewsTitle.SelectedValue = qlWepPart.NewsColumnName;
+                ddlViews.SelectedValue = webPart.ViewName;
+                ddlLinkUrl.SelectedValue = webPart.LinkColumnName;
+                ddlLinkTitle.SelectedValue = webPart.LinkTitleColumnName;
+                ddlNewsTitle.SelectedValue = webPart.NewsColumnName;
             }
             catch { }
             // These are set outside the try block so they always load, even if a saved list, view
             // or column no longer exists.
-            ddlSortOrder.SelectedValue = qlWepPart.SortByDate.ToString();
-            ddlHorAlign.SelectedValue = qlWepPart.HorizontalAlignment.ToString();
-            ddlVerAlign.SelectedValue = qlWepPart.VerticalAlignment.ToString();
-            chkShowLinks.Checked = qlWepPart.ShowLinks;
-            chkRandomize.Checked = qlWepPart.Randomize;
-            txtSlideDelay.Text = qlWepPart.SlideDelay.ToString();
-            txtTransitionTime.Text = qlWepPart.TransTime.ToString();
-            txtWidth.Text = qlWepPart.ImageWidth.ToString();
-            txtHeight.Text = qlWepPart.ImageHeight.ToString();
+            ddlSortOrder.SelectedValue = webPart.SortByDate.ToString();
+            ddlHorAlign.SelectedValue = webPart.HorizontalAlignment.ToString();
+            ddlVerAlign.SelectedValue = webPart.VerticalAlignment.ToString();
+            chkShowLinks.Checked = webPart.ShowLinks;
+            chkRandomize.Checked = webPart.Randomize;
+            txtSlideDelay.Text = webPart.SlideDelay.ToString();
+            txtTransitionTime.Text = webPart.TransTime.ToString();
+            txtWidth.Text = webPart.ImageWidth.ToString();
+            txtHeight.Text = webPart.ImageHeight.ToString();
         }
 
         #endregion
-        #region Bindng the DropDowns
+        #region Binding the DropDowns
 
         /// <summary>
         /// Binds Lists Combobox
@@ -693,7 +691,7 @@ namespace Ralnedor.Sharepoint.V3.Webparts
             this.ddlLists.Items.Clear();
             SPWeb current = null;
             SPSite site = null;
-            bool needToDispose = true;
+            bool isContextSite = true;
 
             try
             {
@@ -711,20 +709,18 @@ namespace Ralnedor.Sharepoint.V3.Webparts
                         site = new SPSite(this.txtWebUrl.Text);
                         site.CatchAccessDeniedException = false;
                         current = site.OpenWeb();
-                        needToDispose = false;
+                        isContextSite = false;
                     }
                     else if(this.txtWebUrl.Text.StartsWith("/")
                         ||this.txtWebUrl.Text.StartsWith(@"\"))
                     {
-                        SPWeb tempWeb = Microsoft.SharePoint.SPContext.Current.Web;
-                        site = tempWeb.Site;
+                        site = Microsoft.SharePoint.SPContext.Current.Web.Site;
                         site.CatchAccessDeniedException = false;
                         current = site.OpenWeb(this.txtWebUrl.Text);
                     }
                     else
                     {
-                        SPWeb tempWeb = Microsoft.SharePoint.SPContext.Current.Web;
-                        current = tempWeb.Webs[this.txtWebUrl.Text];
+                        current = Microsoft.SharePoint.SPContext.Current.Web.Webs[this.txtWebUrl.Text];
                         
                     }
                 }                
@@ -771,7 +767,7 @@ namespace Ralnedor.Sharepoint.V3.Webparts
                         current.Dispose();
                     }
                 }
-                if (!needToDispose && site != null)
+                if (!isContextSite && site != null)
                 {
                     site.Close();
                     site.Dispose();

@@ -38,7 +38,7 @@ namespace Ralnedor.Sharepoint.V3.Webparts
         private bool _showNews = false;
         private string _newsColumnName = string.Empty;
         private bool _randomize = true;
-        private SortItemsOrder _SortByDate;
+        private SortItemsOrder _sortByDate;
         private int _slideDelay = 5000;
         private int _transTime = 50;
         private int _imageWidth = -1;
@@ -128,8 +128,8 @@ namespace Ralnedor.Sharepoint.V3.Webparts
         [WebBrowsable(false)]
         public SortItemsOrder SortByDate
         {
-            get { return _SortByDate; }
-            set { _SortByDate = value; }
+            get { return _sortByDate; }
+            set { _sortByDate = value; }
         }
         [WebBrowsable(false)]
         public int SlideDelay
@@ -174,7 +174,7 @@ namespace Ralnedor.Sharepoint.V3.Webparts
             SPWeb web = null;
             SPSite site = null;
             string errormessage=string.Empty;
-            bool dispose = true;
+            bool isContextWeb = true;
             try
             {
                 expired = !TrialHelper.IsOperational(ProductName, out _trialEditMode);
@@ -193,19 +193,17 @@ namespace Ralnedor.Sharepoint.V3.Webparts
                     site = new SPSite(WebUrl);
                     site.CatchAccessDeniedException = false;
                     web = site.OpenWeb();
-                    dispose = false;
+                    isContextWeb = false;
                 }
                 else if (WebUrl.StartsWith("/"))
                 {
-                    SPSite siteInSameSite = SPContext.Current.Site;
-                    web = siteInSameSite.AllWebs[WebUrl];
-                    dispose = false;
+                    web = SPContext.Current.Site.AllWebs[WebUrl];
+                    isContextWeb = false;
                 }
                 else
                 {
-                    SPWeb webInSameSite = SPContext.Current.Web;
-                    web = webInSameSite.Webs[WebUrl];
-                    dispose = false;
+                    web = SPContext.Current.Web.Webs[WebUrl];
+                    isContextWeb = false;
                 }
 
 
@@ -330,11 +328,11 @@ namespace Ralnedor.Sharepoint.V3.Webparts
                    }
                    else
                    {
-                       SPQuery query1 = new SPQuery();
-                       query1.Query = string.Format(
+                       SPQuery query = new SPQuery();
+                       query.Query = string.Format(
                         "<OrderBy><FieldRef Name=\"Created\" Ascending=\"{0}\"></FieldRef></OrderBy>",
                         this.SortByDate == SortItemsOrder.Ascending ? "TRUE" : "FALSE");
-                       items = list.GetItems(query1);
+                       items = list.GetItems(query);
                    }
                    
                 }
@@ -676,7 +674,7 @@ _WPQ_j = {1};
             }
             finally
             {
-                if (dispose == false)
+                if (isContextWeb == false)
                 {
                     if (web != null)
                     if (WebUrl != null)
@@ -715,10 +713,7 @@ _WPQ_j = {1};
             parts.Add(editor);
             
 
-            EditorPartCollection edt = new EditorPartCollection(parts);
-
-
-             return edt;
+            return new EditorPartCollection(parts);
                 
             
         }
