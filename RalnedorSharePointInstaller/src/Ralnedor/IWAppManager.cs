@@ -30,7 +30,8 @@ namespace Ralnedor.SharePointInstaller.Ralnedor {
         }
 
         /// <summary>
-        /// Does nothing on rollback and reports success.
+        /// Rollback reports success without doing anything, so undoing a removal never re-adds the
+        /// app.
         /// </summary>
         protected internal override bool Rollback() {
             Parent.Log.EnterMethod();
