@@ -382,8 +382,8 @@ namespace Ralnedor.SharePointInstaller.Silent {
 			// WebApplicationTargets.
 			if (InstallConfiguration.RequireDeploymentToAllContentWebApplications) {
 				//add all web apps to the target list
-				foreach (SPWebApplication include in SPWebService.ContentService.WebApplications) {
-					options.WebApplicationTargets.Add(include);
+				foreach (SPWebApplication webApplication in SPWebService.ContentService.WebApplications) {
+					options.WebApplicationTargets.Add(webApplication);
 				}
 			}
 			else {
